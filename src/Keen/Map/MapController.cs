@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using JSONObject = MiniJSON.JSONObject;
 using Newtonsoft.Json;
 using Keen.Utils;
 using Keen.SaveLoad;
@@ -11,7 +10,6 @@ using Keen.Enemy;
 using Keen.Screen;
 using DG.Tweening;
 using Keen.Sound;
-using Anima2D;
 
 namespace Keen.Map
 {

@@ -5,14 +5,15 @@ using System.Linq;
 using System.Collections.Generic;
 
 using UnityEngine.EventSystems;
-using SaveLoad = Keen.SaveLoad.SaveLoadManager;
 using UI = UnityEngine.UI;
 
-using Utils = Keen.Utils.UtilsFunctions;
 using Keen.Utils;
 
 namespace Keen.Map
 {
+    using SaveLoad = Keen.SaveLoad.SaveLoadManager;
+    using Utils = Keen.Utils.UtilsFunctions;
+
     public class MinimapManager : MonoBehaviour 
     {        
         /// <summary>

@@ -3,18 +3,13 @@ using UnityEngine;
 using DG.Tweening;
 using System.Collections;
 using Keen.Utils;
-using Keen.Utils.NA;
 using Keen.Utils.Audio;
-using Keen.Utils.Enums;
 using Keen.Map;
 using Keen.Element;
-using Keen.Level;
 using Keen.Enemy;
 using Keen.SaveLoad;
-using Keen.Utils.NAUtils;
 using Keen.Screen;
 using Keen.Sound;
-using Keen.Screen.Overlay;
 
 namespace Keen.Player
 {
@@ -1270,7 +1265,7 @@ namespace Keen.Player
                             if (eDirection == direction)
                             {
                                 enemiesToDamage.Add(e);
-                                e.WillTakeDamage();
+                                e.WillTakeDamage(1, true);
 
                                 VerifyAdjacentCollision(null, true);
 
@@ -1292,7 +1287,7 @@ namespace Keen.Player
 
                     ResetBuffer();
 
-                    e.WillTakeDamage();
+                    e.WillTakeDamage(1, true);
                     enemiesToDamage.Add(e);
 
                 }
