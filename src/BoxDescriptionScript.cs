@@ -57,6 +57,7 @@ public class BoxDescriptionScript : MonoBehaviour {
         // Overwrites the default so the description keeps its designed width while only its height
         // tweens.
         TEXT_WIDTH = rectTextDescription.sizeDelta.x;
+        TEXT_INITIAL_HEIGHT = (int)rectTextDescription.sizeDelta.y;
         imgBox = GetComponent<Image>();
 
         TransformBox = GetComponent<RectTransform>();

@@ -74,7 +74,10 @@ public class DialogManager : MonoBehaviour
 		TextFieldComponent.text = string.Empty;
 		text = currentDialog.text_field;
 		canType = true;
+		indexText = 0;
 		_title.gameObject.SetActive (true);
+		_button.gameObject.SetActive (true);
+		_buttonText.gameObject.SetActive (true);
 
 		if(finalDialog)
 		{

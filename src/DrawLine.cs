@@ -35,6 +35,9 @@ public class DrawLine : MonoBehaviour {
             this.MapManager = MapManager;
         }
         lastBlipObject = lastBlip.gameObject;
+        // Each line grows from the start again.
+        counter = 0;
+        isConnected = false;
         this.originPosition = originPosition;
         this.finalPosition = finalPosition;
         dist = Vector3.Distance(originPosition, finalPosition);
@@ -53,7 +56,7 @@ public class DrawLine : MonoBehaviour {
         lineComponent.SetPosition(1, originPosition);
 
         lineComponent.SetColors(GameManagerMain.instance.ColorLine, GameManagerMain.instance.ColorLine);
-        lineComponent.SetWidth(MapManager.lineWidth, MapManager.lineWidth);
+        lineComponent.SetWidth(this.MapManager.lineWidth, this.MapManager.lineWidth);
 
         lineComponent.useWorldSpace = false;
 

@@ -40,12 +40,10 @@ public class InteractionTrigger : Trigger
 
         GameManager GM = GameManager.instance;
 
-        // This state is built while roomNumber and mapNumber are still 0, before they are read on
-        // the next lines.
-        currentState = new TriggerState(true, roomNumber, mapNumber);
-
         roomNumber = GM._MapController.getCurrentRoom();
         mapNumber = int.Parse(GM._MapController.getCurrentMap());
+
+        currentState = new TriggerState(true, roomNumber, mapNumber);
         
         if (IM.hasTrigger(currentState))
         {

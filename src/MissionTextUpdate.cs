@@ -110,5 +110,7 @@ public class MissionTextUpdate : MonoBehaviour {
                 break;
         }
 
+        this.currentMission = new MissionData(textName.text, textDescription.text, currentMission);
+
     }
 }

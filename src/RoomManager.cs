@@ -46,6 +46,11 @@ public class RoomManager : MonoBehaviour {
 	}
 
 	void CreateDialog () {
+		// Panels left from an earlier visit are replaced, so they never pile up.
+		foreach (GameObject old in _intro) Destroy (old);
+		foreach (GameObject old in _close) Destroy (old);
+		_intro.Clear ();
+		_close.Clear ();
 
 		for (int i = 0; i < _introDialogs.Count; i++) {
 			DialogOptions dlgOtp = _introDialogs [i];

@@ -35,9 +35,7 @@ namespace Keen
                 bool allSwitches = true;
                 for (int i = 0; i < _activeSwitches.Length; i++)
                 {
-                    // This always reads the first switch's count, whatever i is, on each pass of
-                    // the loop.
-                    if (_activeSwitches[0].switchScript.activatedCount == 1)
+                    if (_activeSwitches[i].switchScript.activatedCount == 1)
                     {
                         canPlayParticles = true;
                     }

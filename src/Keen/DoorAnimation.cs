@@ -69,9 +69,17 @@ namespace Keen
                 SoundManager.instance.PlayRandomSound(DoorTransitionSFXClip);
             }
 
+            /// <summary>
+            /// True while the open animation has not yet run once.
+            /// </summary>
             public bool isPlaying()
             {
-                return false;
+                if (animator == null)
+                {
+                    return false;
+                }
+                AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
+                return info.IsName(animation.name) && info.normalizedTime < 1;
             }
 
             private void PlaySound()

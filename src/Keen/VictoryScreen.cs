@@ -56,6 +56,9 @@ namespace Keen
                                 
                 for (int i = 0; i < missionList.Length; i++)
                 {
+                    // An empty mission slot gets no star, as in the briefing.
+                    if (missionList[i] == Missions.NONE)
+                        continue;
                     GameObject star = Instantiate(StarObject) as GameObject;
                     
                     Debug.Log(missionList[i]);

@@ -55,7 +55,7 @@ namespace Keen.Element
         {
             if (AssociatedTrigger == null && !alreadyAnimated)
             {
-                Transform tTf = _mapManager.FindPrefabByElement(new Vector3(Mathf.RoundToInt(transform.localPosition.x), Mathf.RoundToInt(transform.localPosition.y), 0), "Trigger");
+                Transform tTf = _mapManager.FindPrefabByElement(new Vector3(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.y), 0), "Trigger");
                 if (tTf)
                 {
                     AssociatedTrigger = tTf.GetComponent<Trigger>();
@@ -101,7 +101,7 @@ namespace Keen.Element
             {
 
                 // Positions are rounded to whole cells, e.g. a local x of 3.49 looks up cell 3.
-                Transform tTf = _mapManager.FindPrefabByElement(new Vector3(Mathf.RoundToInt(transform.localPosition.x), Mathf.RoundToInt(transform.localPosition.y), 0), "DoorIconScript");
+                Transform tTf = _mapManager.FindPrefabByElement(new Vector3(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.y), 0), "DoorIconScript");
                 if (tTf)
                 {
                     DoorIconScript tDoor = tTf.GetComponent<DoorIconScript>();

@@ -73,7 +73,7 @@ namespace Keen.Element
                     // The activation count only rises when a MapManager exists to receive the
                     // change.
                     activatedCount++;
-                    _mapManager.ChangeSwitchState(transform.localPosition, playSound, true);
+                    _mapManager.ChangeSwitchState(transform.position, playSound, true);
                 }
             }
             else

@@ -381,8 +381,13 @@ namespace Keen.Enemy
             if (currentPath.vectorPath.Count > stepCount)
             {
                 nextPos = currentPath.vectorPath[stepCount];
-                EM.StartCheckingOverlaping(this, false);
             }
+            else
+            {
+                // With no step to take the foe stays, and still reports in so the turn goes on.
+                nextPos = _Transform.position;
+            }
+            EM.StartCheckingOverlaping(this, false);
         }
 
         void WalkNextStep()
@@ -445,7 +450,7 @@ namespace Keen.Enemy
                     {
                         // The foe moves only when the path ends on the hero's tile; any other path
                         // leaves it in place.
-                        if (currentPath.vectorPath[currentPath.vectorPath.Count - 1] == GM.GetPlayerPosition() && !willStun)
+                        if (currentPath.vectorPath.Count > 0 && currentPath.vectorPath[currentPath.vectorPath.Count - 1] == GM.GetPlayerPosition() && !willStun)
                         {
                             if (!stunned && !stopNextTurn)
                             {
@@ -720,7 +725,7 @@ namespace Keen.Enemy
             _Transform.GetChild(0).gameObject.SetActive(true);
 
             // fromTeleport makes BlinkSprites re-enable the hero's movement once the blinks end.
-            StartCoroutine(BlinkSprites(GM.TeleportBlinks, true));
+            StartCoroutine(BlinkSprites(GM.TeleportBlinks, true, blinkTime));
 
             SetAnimation("hit", false);
             SetAnimation("death", false);
@@ -766,7 +771,7 @@ namespace Keen.Enemy
             GetComponent<BoxCollider2D>().enabled = false;
         }
 
-        IEnumerator BlinkSprites(int numBlinks, bool fromTeleport = false)
+        IEnumerator BlinkSprites(int numBlinks, bool fromTeleport, float blinkTime)
         {
             int curBlinks = 0;
             // This local shadows the field. Starting from the visible state, the first toggle
@@ -822,7 +827,7 @@ namespace Keen.Enemy
 
             if (waitingForHit)
             {
-                yield return BlinkSprites(numBlinks);
+                yield return BlinkSprites(numBlinks, false, blinkTime);
             }
 
             Transform corpse = _Transform.GetChild(0).GetChild(0);

@@ -122,7 +122,7 @@ namespace Keen.HUD{
 			else if (actions.MoveFloorMouse.IsPressed)
 				minimap.Move (Input.mousePosition);
 			else if (actions.MoveFloorMouse.WasReleased)
-				minimap.CleanPivot ();
+				minimap.MouseUp ();
 		}
 	}
 }

@@ -59,6 +59,12 @@ namespace Keen.HUD{
 					listItems.Add (items.collectibles [i]);
 				}	
 			}
+			for (int i = 0; i < items.keyCodes.Length; i++) {
+				if (!listKey.Contains (items.keyCodes [i])) {
+					listKey.Add (items.keyCodes [i]);
+					hudController.AddKey ();
+				}
+			}
 		}
 
 
@@ -94,13 +100,12 @@ namespace Keen.HUD{
 			}
 			else if (obj.obj.gid == "8") { //element
 
-				// Parses type without a null check here, although the check below allows null.
-				listItems.Add (new CollectibleSerial (obj.obj.gid, obj.element.transform.position, _mapController.getCurrentMap(), _mapController.getCurrentRoom ().ToString (),int.Parse(obj.obj.properties.type) ));
-				InteractionsManager.instance._HUDController._itemsController.Increase(listItems);
 				int element = 0;
 				if (obj.obj.properties.type != null) {
 					element = int.Parse (obj.obj.properties.type);
 				}
+				listItems.Add (new CollectibleSerial (obj.obj.gid, obj.element.transform.position, _mapController.getCurrentMap(), _mapController.getCurrentRoom ().ToString (),element ));
+				InteractionsManager.instance._HUDController._itemsController.Increase(listItems);
 				// GetMap may return null if no stats exist for this map yet.
 				MapStats map = GameSave.CurrentGame.GetMap (int.Parse(_mapController.getCurrentMap()));
 				map.AddElement (element);

@@ -213,7 +213,7 @@ namespace Keen.Map
 				} 
 			} 
 
-			if (p.to_board != null) {
+			if (!string.IsNullOrEmpty(p.to_board)) {
 				GamePrefs.lastRow = (int)lastObjectFound.element.transform.position.y + 4;
 				GamePrefs.lastCol = (int)lastObjectFound.element.transform.position.x + 7;
 				_mapController.ChangingRoom (string.Empty, int.Parse (lastObjectFound.obj.properties.to_board), currentPos,lastObjectFound.element.transform.position);
@@ -422,8 +422,7 @@ namespace Keen.Map
 				{
 
 					int nextLevel = int.Parse(_mapController.getCurrentMap()) + 1 ;
-					_mapController.LoadMap(nextLevel.ToString().FillString("0",3),0);
-					_mapController.LoadMap();
+					_mapController.LoadMap(nextLevel.ToString(),0);
 				}
 			}
 		}
@@ -500,9 +499,9 @@ namespace Keen.Map
 
 		public void InteractWithSequentialSwitch(ObjectProperties lastObjectFound){
 
-			// Ignored after the sequence is done, while any enemy is registered (alive or not), or
-			// on an already active switch.
-			if (_nextSwitch == -1 || _enemiesProperties.Count!=0 || lastObjectFound.element.GetComponent<SimpleSwitchBehaviour>().isActivated) {
+			// Ignored after the sequence is done, while any enemy is active, or on an already
+			// active switch.
+			if (_nextSwitch == -1 || ActiveEnemies()!=0 || lastObjectFound.element.GetComponent<SimpleSwitchBehaviour>().isActivated) {
 				return;
 			}
 

@@ -151,8 +151,6 @@ namespace Keen.Map
 
         void Start()
         {
-            LoadAudioMap();
-
             LoadMap();
             
         }
@@ -160,6 +158,8 @@ namespace Keen.Map
         private void LoadAudioMap()
         {
             
+            if (SMM)
+                Destroy(SMM.gameObject);
             GameObject soundMap = Resources.Load("Rooms/" + UtilsFunctions.FillString(getCurrentMap(), "0", 2) + "/SoundMap") as GameObject;
             soundMap = Instantiate(soundMap);
             soundMap.transform.SetParent(_TransformLevel);
@@ -434,6 +434,7 @@ namespace Keen.Map
             if (int.Parse(getCurrentMap()) != GamePrefs.lastMap || !alreadyLoaded )
             {
 
+                LoadAudioMap();
                 string jsonString = (Resources.Load("Maps/" + _map) as TextAsset).text;
 
                 //Transforma o mapa de json para objeto, manter cada json na tela (p1_01, p1_02)monta corretamente.
@@ -1408,8 +1409,8 @@ namespace Keen.Map
 
         /// <summary>
         /// With deleteFiles the whole map restarts from room 0 and the player object is destroyed
-        /// so that AddElements spawns a new one. Without it, a retry keeps the room when a
-        /// checkpoint exists and otherwise falls back to the start.
+        /// so that AddElements spawns a new one. Without it, a retry goes to the room of the active
+        /// checkpoint, and otherwise to the start.
         /// </summary>
         public void Restart(bool deleteFiles = false)
         {
@@ -1438,8 +1439,9 @@ namespace Keen.Map
                 {
                     GamePrefs.retryRoom = true;
                 }
-                else
-                    _roomIndex = -1;
+                // LoadCheckpoints puts back the room of an active checkpoint; without one the
+                // start room is used.
+                _roomIndex = -1;
 
             }
 

@@ -157,7 +157,7 @@ namespace Keen.Map
         public void CreateMinimap(int[,] mapTiles, List<ObjectMap> elements, int horizontalRoom, int verticalRoom, Properties properties)
         {
             // check if the map already has been created
-            if (Int32.Parse(_mapController.getCurrentMap()) == lastMap || alreadyCreated)
+            if (Int32.Parse(_mapController.getCurrentMap()) == lastMap && alreadyCreated)
             {
                 for(int i = 0; i < _Switches.Count; i++)
                 {
@@ -426,11 +426,8 @@ namespace Keen.Map
 
                 if (tileObjectCreated)
                 {
-                    // get the correct room its currently insert
+                    // get the correct room its currently insert; x and y are already tiles
                     int nRoomWH;
-
-                    x /= 128;
-                    y /= 128;
 
                     nRoomWH = ((int)x / 15) + (((int)y / 9) * _horizontalRooms);
 
@@ -439,7 +436,7 @@ namespace Keen.Map
 
                     if (roomFloors.TryGetValue(nRoomWH + 1, out floor))
                     {
-                        tileObjectCreated.transform.SetParent(transform.FindChild(floor), false);
+                        tileObjectCreated.transform.SetParent(transform.FindChild(floor).FindChild(nRoomWH.ToString()), false);
                     }
                 }
             }
@@ -783,6 +780,9 @@ namespace Keen.Map
             {
                 for (int j = 0; j < items.collectibles.Length; j++)
                 {
+                    // Only the items picked in this room of this map.
+                    if (items.collectibles[j].room != roomNumber.ToString() || items.collectibles[j].map != _mapController.getCurrentMap())
+                        continue;
                     Vector3 pos = new Vector3(((gridH + items.collectibles[j].xPos - 7.0f) * 128f), ((gridV - (items.collectibles[j].yPos + 4.0f)) * 128f), 0);
 
                     foreach (Transform dot in roomObj)
@@ -1075,6 +1075,7 @@ namespace Keen.Map
 
         public void MouseUp()
         {
+            CleanPivot();
         }
 
         public void Move(Vector3 position)

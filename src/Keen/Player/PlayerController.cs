@@ -62,6 +62,7 @@ namespace Keen.Player
 
         [HideInInspector]
         public GameObject walkTrail;
+        private GameObject walkTrailSource;
         [HideInInspector]
         public int maxParticles;
         [HideInInspector]
@@ -156,9 +157,10 @@ namespace Keen.Player
             {
                 RoomManager rootRoom = mapController._currentPfMap.transform.GetChild(0).GetComponent<RoomManager>();
 
-                if (rootRoom.gfxWalk != walkTrail || rootRoom.gfxWalk == null)
+                if (rootRoom.gfxWalk != walkTrailSource || rootRoom.gfxWalk == null)
                 {
                     Destroy(walkTrail);
+                    walkTrailSource = rootRoom.gfxWalk;
 
                     if (rootRoom != null && rootRoom.gfxWalk != null)
                     {
@@ -237,12 +239,14 @@ namespace Keen.Player
             if (!Enable)
             {
                 trail.time = 0;
-                walkTrail.GetComponent<ParticleSystem>().maxParticles = 0;
+                if (walkTrail)
+                    walkTrail.GetComponent<ParticleSystem>().maxParticles = 0;
             }
             else
             {
                 trail.time = 0.2f;
-                walkTrail.GetComponent<ParticleSystem>().maxParticles = maxParticles;
+                if (walkTrail)
+                    walkTrail.GetComponent<ParticleSystem>().maxParticles = maxParticles;
             }
         }
 
@@ -671,12 +675,12 @@ namespace Keen.Player
         }
 
         /// <summary>
-        /// A negative healthPoints value means the hero is already past death, so more damage is
-        /// ignored. The hero snaps to the move target, and queued attacks are dropped.
+        /// At 0 lives or fewer the hero is already dead, so more damage is ignored. The hero snaps
+        /// to the move target, and queued attacks are dropped.
         /// </summary>
         public void TakeDamage(float damage, bool blink = true)
         {
-            if (healthPoints < 0)
+            if (healthPoints <= 0)
             {
                 return;
             }
@@ -693,9 +697,9 @@ namespace Keen.Player
 
             StartCoroutine(_DoBlinks(totalBlinks, blinkTime));
             ShowTextDamage("-" + damage.ToString());
-            // Death is checked only at exactly 0. It records the death for missions and the
-            // checkpoint, saves the game and shows the defeat screen after 1.1 s.
-            if (healthPoints == 0)
+            // Death at 0 lives or fewer records the death for missions and the checkpoint, saves
+            // the game and shows the defeat screen after 1.1 s.
+            if (healthPoints <= 0)
             {
                 isAlive = false;
                 if (isMoving)

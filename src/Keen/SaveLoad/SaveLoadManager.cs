@@ -9,7 +9,7 @@ namespace Keen.SaveLoad {
 
 		public static void SaveGame () {
 			savedGames.Clear();
-			savedGames.Add(GameSave.currentGame);
+			savedGames.Add(GameSave.CurrentGame);
 			Save("savedGames", savedGames);
 		}
 
@@ -20,7 +20,7 @@ namespace Keen.SaveLoad {
 			{
 				savedGames = new List<GameSave>();
 			}
-			else
+			else if (savedGames.Count > 0)
 			{
 				GameSave.currentGame = savedGames[0];
 			}
