@@ -19,7 +19,7 @@ namespace Keen.Example
     public class Host
     {
         /// <summary>Frames without a change before the game counts as settled, and the most to wait.</summary>
-        const int QuietFrames = 120, MaxFrames = 3600;
+        const int QuietFrames = 150, MaxFrames = 3600;
 
         /// <summary>
         /// Loads the world map, or with a map number the stage of that map, and runs until it settles.
@@ -109,6 +109,23 @@ namespace Keen.Example
                 UnityEngine.EventSystems.EventSystem events = UnityEngine.EventSystems.EventSystem.current;
                 if (events && events.currentSelectedGameObject)
                     line.Append(" | focus " + events.currentSelectedGameObject.name);
+                GameObject worldObject = GameObject.Find("WorldMapManager");
+                WorldMapManager world = worldObject ? worldObject.GetComponent<WorldMapManager>() : null;
+                if (world)
+                {
+                    List<string> unlocked = new List<string>();
+                    foreach (ButtonLevelScript button in world.buttons)
+                        if (button.GetComponent<UnityEngine.UI.Image>().sprite == world.buttonUnlockedPF.GetComponent<UnityEngine.UI.Image>().sprite)
+                            unlocked.Add(button.name);
+                    line.Append(" | unlocked " + string.Join(",", unlocked));
+                    GameObject intro = GameObject.Find("Canvas/Intro/Background");
+                    if (intro)
+                        line.Append(" | intro logos " + intro.transform.Find("Logo1").GetComponent<UnityEngine.UI.Image>().color.a.ToString("0.0") + "/" + intro.transform.Find("Logo2").GetComponent<UnityEngine.UI.Image>().color.a.ToString("0.0"));
+                    if (GameObject.Find("Canvas/Title"))
+                        line.Append(" | title");
+                    if (world.showingBriefering)
+                        line.Append(" | briefing " + world.buttons[world.currentIndex].boxStage.transform.Find("TextName").GetComponent<UnityEngine.UI.Text>().text);
+                }
             }
 
             line.Append(" | screen " + Screens());
@@ -155,6 +172,9 @@ namespace Keen.Example
             if (canvas)
                 foreach (UnityEngine.UI.Text text in canvas.GetComponentsInChildren<UnityEngine.UI.Text>())
                     texts.Append(text.text);
+            Keen.Sound.SoundManager sound = Keen.Sound.SoundManager.instance;
+            if (sound && sound.themeSource.clip)
+                texts.Append(sound.themeSource.clip.name);
             return (hero ? hero.transform.position.ToString() : "") + (camera ? camera.transform.position.ToString() : "") + Time.timeScale + texts;
         }
 

@@ -17,6 +17,9 @@ public class AnimationTriggerManager : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		_player = GameObject.FindGameObjectWithTag ("Player");
+		// The world map has no hero: there only the menu theme is triggered.
+		if (_player == null)
+			return;
 
 		_playerScript = _player.GetComponent<PlayerController>();
 
@@ -66,6 +69,11 @@ public class AnimationTriggerManager : MonoBehaviour {
 	IEnumerator PlayerStartOmni (float waitTime) {
 		yield return new WaitForSeconds (waitTime);
 		_playerScript.PlayerStartOmni ();
+	}
+
+	IEnumerator PlayMenuTheme (float waitTime) {
+		yield return new WaitForSeconds (waitTime);
+		Keen.Sound.SoundManager.instance.PlayTheme (GameManagerMain.instance.LoopSFX, true);
 	}
 
 }

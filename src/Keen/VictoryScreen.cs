@@ -109,6 +109,7 @@ namespace Keen
             public override void Show()
             {
                 SoundManager.instance.StopTheme();
+                SoundManager.instance.StopEnvionmental();
                 SoundManager.instance.StopSounds();
                 SoundManager.instance.PlayTheme(GameManager.instance.VictoryScreenSFX, false);
 

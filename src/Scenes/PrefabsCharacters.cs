@@ -25,7 +25,7 @@ namespace Keen.Scenes
             GameObject keen = Make("keen", hero.transform);
             Animator animator = keen.AddComponent<Animator>();
             animator.AddState("keen_idle", 1f);
-            animator.AddState("keen_move", 0.3f);
+            animator.AddState("keen_move", 0.3f, new LeaveWhenFalse { boolName = "move", next = "keen_idle" });
             animator.AddState("hit", 0.4f, Frames((-1f, Acions.FinishPlayerHit)));
             animator.AddState("punch", 0.3f, Frames((0.1f, Acions.PlayerStartOmni), (-1f, Acions.FinishPlayerOmni)));
             animator.AddState("death", 1f);
@@ -153,11 +153,26 @@ namespace Keen.Scenes
         /// <summary>
         /// A state behaviour that calls these AnimationTriggerManager methods after their times (-1: the clip's end).
         /// </summary>
-        static AnimationEventManager Frames(params (float time, Acions action)[] calls)
+        internal static AnimationEventManager Frames(params (float time, Acions action)[] calls)
         {
             AnimationEventManager events = new AnimationEventManager();
             events.animationCalls = calls.Select(c => new AnimationEventManager.ActionFrames { time = c.time, action = c.action }).ToArray();
             return events;
+        }
+
+        /// <summary>
+        /// The controller's transition out of a state that the code enters with Play and leaves by clearing a bool
+        /// of another name (keen_move and "move").
+        /// </summary>
+        class LeaveWhenFalse : StateMachineBehaviour
+        {
+            public string boolName, next;
+
+            public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+            {
+                if (!animator.GetBool(boolName))
+                    animator.Play(next);
+            }
         }
     }
 }

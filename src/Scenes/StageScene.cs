@@ -61,6 +61,9 @@ namespace Keen.Scenes
             GameObject canvasManager = Make("CanvasManager");
             HUDController hud = canvasManager.AddComponent<HUDController>();
             Canvas canvas = MakeUI("Canvas", canvasManager.transform).AddComponent<Canvas>();
+            // A screen-space camera canvas: one canvas pixel is one screen pixel through the main camera
+            // (MinimapManager turns its markers into screen points with Camera.main).
+            canvas.transform.localScale = Vector3.one * (2f * camera.orthographicSize / UnityEngine.Screen.height);
             Transform screens = MakeUI("Screens", canvas.transform).transform;
 
             BuildHUD(screens, hud);
@@ -258,6 +261,7 @@ namespace Keen.Scenes
             minimap._stageNameText = MakeText("StageName", ui);
             minimap.rectParent = canvas;
             minimap._mapController = mc;
+            minimap.showElements = true;
             minimap._switchOn = Art.Sprite("SwitchOn");
             minimap._switchOff = Art.Sprite("SwitchOff");
             minimap._checkpointActive = Art.Sprite("CheckpointActive");

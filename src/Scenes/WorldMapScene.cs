@@ -20,15 +20,16 @@ namespace Keen.Scenes
 
         public static void Build()
         {
-            // The main camera (its Animator is enabled when the title shows). Its GameManagerCheck
-            // makes the StageController from the prefab only when none survived from a stage.
+            // The main camera (its Animator is enabled when the title shows: its title move ends with
+            // the menu loop, through AnimationTriggerManager). Its GameManagerCheck makes the
+            // StageController from the prefab only when none survived from a stage.
             GameObject mainCamera = Make("MainCamera", null, new Vector3(0, 0, -10));
             mainCamera.tag = "MainCamera";
             mainCamera.AddComponent<Camera>().orthographicSize = 5f;
             Animator animator = mainCamera.AddComponent<Animator>();
-            animator.AddState("Idle", 1f);
-            animator.AddState("Title", 1f);
+            animator.AddState("Title", 2f, Prefabs.Frames((-1f, AnimationEventManager.Acions.PlayMenuTheme)));
             animator.enabled = false;
+            mainCamera.AddComponent<AnimationTriggerManager>();
             mainCamera.AddComponent<GameManagerCheck>().stage_controller = Prefabs.StageController.GetComponent<StageController>();
 
             Make<Loader>("Loader").soundManager = Prefabs.SoundManager;
@@ -75,11 +76,12 @@ namespace Keen.Scenes
             map.lineMaterial = Material.Blank("Line");
             map.lineWidth = 0.1f;
 
-            // The intro: two logos fade in and out over the background, then the title shows.
+            // The intro: two logos fade in and out on the background, then the title shows. Back from a
+            // stage the background is turned off at once, and the logos with it.
             IntroScript intro = MakeUI("Intro", canvas).AddComponent<IntroScript>();
             intro.Background = MakeImage("Background", intro.transform);
-            intro.BrateVexLogo = MakeImage("Logo1", intro.transform);
-            intro.LuneLogo = MakeImage("Logo2", intro.transform);
+            intro.BrateVexLogo = MakeImage("Logo1", intro.Background.transform);
+            intro.LuneLogo = MakeImage("Logo2", intro.Background.transform);
             intro.KeenLogo = Off(MakeImage("Title", canvas)).gameObject;
             intro.KeenBackground = Off(MakeImage("TitleBackground", canvas)).gameObject;
         }

@@ -1009,7 +1009,7 @@ namespace Keen.Enemy
 
             SpawnTrap();
 
-            if (canTeleport)
+            if (canTeleport && !WillDie)
             {
                 // Blocks the foe's attack and move on the next turn.
                 stopNextTurn = true;

@@ -248,6 +248,10 @@ namespace Keen.Map
                 }
                 
             }
+            else
+            {
+                SoundManager.instance.StopEnvionmental();
+            }
         }
 
         private void ChangeMusic()
