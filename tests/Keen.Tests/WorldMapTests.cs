@@ -14,7 +14,7 @@ namespace Keen.Tests
         static readonly string[] FinishMapOne = { "Return", "Return", "LeftArrow", "UpArrow", "RightArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "Return" };
 
         [Fact]
-        public void IntroFadesBothLogosThenShowsTheTitleWithTheIntroSound()
+        public void IntroFadesBothLogosThenShowsTheTitleWithTheIntroSoundThenTheMenuLoop()
         {
             Host host = TestGame.Start(-1);
 
@@ -26,6 +26,10 @@ namespace Keen.Tests
             Assert.True(GameObject.Find("Canvas/TitleBackground"));
             Assert.True(Camera.main.GetComponent<Animator>().enabled);
             Assert.Contains(Keen.Sound.SoundManager.instance.GetComponentsInChildren<AudioSource>(), s => s.clip && s.clip.name == "Intro");
+            // The title's camera move ends with the menu loop.
+            AudioSource theme = Keen.Sound.SoundManager.instance.themeSource;
+            Assert.Equal("WorldMapLoop", theme.clip.name);
+            Assert.True(theme.isPlaying);
         }
 
         [Fact]
