@@ -23,7 +23,6 @@ namespace UnityEngine
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     public struct AnimatorStateInfo
@@ -31,7 +30,6 @@ namespace UnityEngine
         internal string name;
 
         public int fullPathHash { get; internal set; }
-        public int shortNameHash { get; internal set; }
         public float length { get; internal set; }
         public float normalizedTime { get; internal set; }
         public float speed { get; internal set; }
@@ -161,7 +159,6 @@ namespace UnityEngine
             {
                 name = state.name,
                 fullPathHash = StringToHash("Base Layer." + state.name),
-                shortNameHash = StringToHash(state.name),
                 length = length,
                 normalizedTime = length > 0f && state == current ? time / length : 0f,
                 speed = speed,
@@ -170,11 +167,6 @@ namespace UnityEngine
 
         void Enter(State state, float startTime, bool byTrigger)
         {
-            if (current != null)
-            {
-                AnimatorStateInfo left = Info(current);
-                Tell(current, b => b.OnStateExit(this, left, 0));
-            }
             current = state;
             time = startTime;
             triggered = byTrigger;

@@ -64,7 +64,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
     }
@@ -177,7 +176,7 @@ namespace UnityEngine
             if (trigger)
                 self.gameObject.Send("OnTrigger" + phase + "2D", other);
             else
-                self.gameObject.Send("OnCollision" + phase + "2D", new Collision2D { collider = other, otherCollider = self });
+                self.gameObject.Send("OnCollision" + phase + "2D", new Collision2D { collider = other });
         }
     }
 }

@@ -95,8 +95,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
 
-        public int positionCount => positions.Length;
-
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
         public Vector3 GetPosition(int index) => positions[index];

@@ -21,8 +21,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke()
         {
@@ -173,8 +171,6 @@ namespace UnityEngine.EventSystems
 
         GameObject m_CurrentSelected;
 
-        public GameObject firstSelectedGameObject { get; set; }
-        public bool sendNavigationEvents { get; set; } = true;
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
         public void SetSelectedGameObject(GameObject selected)
@@ -192,18 +188,13 @@ namespace UnityEngine.EventSystems
             if (current == this) current = null;
         }
 
-        protected virtual void Start()
-        {
-            if (m_CurrentSelected == null && firstSelectedGameObject != null) SetSelectedGameObject(firstSelectedGameObject);
-        }
-
         /// <summary>
         /// Return (or keypad Enter) clicks the selected button when it is active and interactable; the up and
         /// down arrows select the previous or next such button, ordered top to bottom, then left to right.
         /// </summary>
         protected virtual void Update()
         {
-            if (current != this || !sendNavigationEvents) return;
+            if (current != this) return;
 
             if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
             {
@@ -237,14 +228,6 @@ namespace UnityEngine.EventSystems
             int index = m_CurrentSelected == null ? -1 : buttons.FindIndex(s => s.gameObject == m_CurrentSelected);
             int next = index < 0 ? 0 : index + step;
             if (next >= 0 && next < buttons.Count) SetSelectedGameObject(buttons[next].gameObject);
-        }
-
-        internal override void CopyFrom(Component source)
-        {
-            base.CopyFrom(source);
-            EventSystem e = (EventSystem)source;
-            firstSelectedGameObject = e.firstSelectedGameObject;
-            sendNavigationEvents = e.sendNavigationEvents;
         }
     }
 }
