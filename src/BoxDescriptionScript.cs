@@ -248,9 +248,9 @@ public class BoxDescriptionScript : MonoBehaviour {
                     break;
             }
 
-            // The checkmark is added only when the taken count equals the stage's element count
-            // and the stage has elements. This compares the count before duplicates are removed.
-            if (currentMap.elementsTaken.Count == totalElements && totalElements > 0) {
+            // The checkmark is added only when the distinct taken count equals the stage's element
+            // count and the stage has elements.
+            if (previousElements.Count == totalElements && totalElements > 0) {
 
                 float yPos = elementsObject.transform.localPosition.y - 7f;
                 

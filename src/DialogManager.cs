@@ -306,13 +306,13 @@ public class DialogManager : MonoBehaviour
 		if(left)
 		{
 			_imageCharacter.transform.position = new Vector3(_imageCharacter.transform.position.x - 10,_imageCharacter.transform.position.y,0);
-			characterOriginPosition = _imageCharacter.transform.position.x - 10;
+			characterOriginPosition = _imageCharacter.transform.position.x;
 			characterXPosition-=260;
 		}
 		else
 		{
 			_imageCharacter.transform.position = new Vector3(_imageCharacter.transform.position.x + 10,_imageCharacter.transform.position.y,0);
-			characterOriginPosition = _imageCharacter.transform.position.x + 10;
+			characterOriginPosition = _imageCharacter.transform.position.x;
 			characterXPosition+=270;
 		}
 

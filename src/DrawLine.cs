@@ -84,9 +84,8 @@ public class DrawLine : MonoBehaviour {
 
             lineComponent.SetPosition(1, resultPosition);
 
-            // Joined only when the squared lengths match exactly; at counter 1 the end should land
-            // on finalPosition, so the values compare equal.
-            isConnected = (Mathf.Abs(resultPosition.sqrMagnitude - finalPosition.sqrMagnitude) == 0);
+            // Joined once counter reaches 1, when the end sits on finalPosition.
+            isConnected = counter >= 1;
 
             if(isConnected) {
                 Camera.main.DOShakePosition(GameManagerMain.instance.ShakeBlipTime,

@@ -26,7 +26,7 @@ public class FacePlayerScript : MonoBehaviour {
         // Equal x positions match neither branch, leaving the facing unchanged.
         if (_Transform.position.x > PlayerPos.x && !isLeft)
         {
-            _Transform.rotation = new Quaternion(0, 0, 0, 0);
+            _Transform.rotation = new Quaternion(0, 0, 0, 1);
             isLeft = true;
         }
 

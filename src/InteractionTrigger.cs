@@ -100,7 +100,7 @@ public class InteractionTrigger : Trigger
         if (currentState.isActive)
         {
             if (InputManager.playerActions.KeyboardSpace.WasPressed || InputManager.playerActions.KeyboardY.WasPressed ||
-                InputManager.playerActions.ControllerButtonY)
+                InputManager.playerActions.ControllerButtonY.WasPressed)
             {
                 // canInteract blocks a second start while a sequence is running, and the pause and
                 // room-entry checks block input during menus and transitions.

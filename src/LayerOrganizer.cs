@@ -26,6 +26,12 @@ public class LayerOrganizer : MonoBehaviour {
     private void Awake() { }
 
     private void OnEnable() {
+        // Each enable scans the renderers again; their current orders give the same offsets.
+        _listSprites.Clear();
+        _originalOrder.Clear();
+        _listParticleSprites.Clear();
+        _originalParticleOrder.Clear();
+
         if(transform.childCount > 0) {
             // Only the first child's subtree is scanned; sprites under later children are left out
             // of the ordering.

@@ -71,10 +71,13 @@ namespace Keen
                         if (child.GetComponent<ParticleSystem>() != null && !alreadyPlayed && canPlayParticles)
                         {
                             child.GetComponent<ParticleSystem>().Play();
-                            // Once set, alreadyPlayed stays true, so particles play at most once
-                            // on this object.
-                            alreadyPlayed = true;
                         }
+                    }
+                    // Once set, alreadyPlayed stays true, so particles play at most once on this
+                    // object.
+                    if (canPlayParticles)
+                    {
+                        alreadyPlayed = true;
                     }
 
                 }

@@ -65,6 +65,18 @@ namespace Keen.Tests
         }
 
         [Fact]
+        public void AMapWithoutAFloorListShowsItsRoomsOnOneFloor()
+        {
+            Host host = TestGame.Start(2, "Tab");
+
+            Assert.Contains("map 2 room 201 | hero (7,4)", host.Status());
+            Assert.Contains("screen Minimap", host.Status());
+            Assert.Equal("The Tower", Minimap()._stageNameText.text);
+            Assert.True(Room(" ", 0).gameObject.activeInHierarchy);
+            Assert.NotNull(Marker());
+        }
+
+        [Fact]
         public void MarkersShowPickedElementsAndTheActiveCheckpoint()
         {
             // 106: the element at (10,4) picked, then the checkpoint at (7,7) passed over.

@@ -211,6 +211,22 @@ namespace Keen.Tests
         }
 
         [Fact]
+        public void TheHerosPartsKeepTheirOrderWhenItIsTurnedOffAndOn()
+        {
+            Host host = TestGame.Start(1, "Return", "Return");
+            GameObject hero = GameObject.FindWithTag("Player");
+            SpriteRenderer body = hero.transform.Find("keen/body").GetComponent<SpriteRenderer>();
+            SpriteRenderer sword = hero.transform.Find("keen/sword").GetComponent<SpriteRenderer>();
+            int bodyOrder = body.sortingOrder;
+            Assert.Equal(bodyOrder + 1, sword.sortingOrder);
+
+            hero.SetActive(false);
+            hero.SetActive(true);
+            Assert.Equal(bodyOrder, body.sortingOrder);
+            Assert.Equal(bodyOrder + 1, sword.sortingOrder);
+        }
+
+        [Fact]
         public void TheEventBusCallsTheListenersOfAName()
         {
             List<string> heard = new List<string>();
@@ -229,7 +245,15 @@ namespace Keen.Tests
             bus.removeListener("door", first);
             bus.dispatch("door", 4);
 
-            Assert.Equal(new[] { "second 1", "first 1", "first 3" }, heard);
+            // A listener that removes itself while called: the next one is still called.
+            DelegatedEvent once = null;
+            once = p => { heard.Add("once " + p); bus.removeListener("key", once); };
+            bus.addListener("key", once);
+            bus.addListener("key", second);
+            bus.dispatch("key", 5);
+            bus.dispatch("key", 6);
+
+            Assert.Equal(new[] { "second 1", "first 1", "first 3", "once 5", "second 5", "second 6" }, heard);
         }
     }
 }

@@ -43,10 +43,11 @@ namespace Keen.Tests
             host = TestGame.StartIn(folder, -1, "RightArrow");
             Assert.Contains("focus Stage2 | unlocked Stage1,Stage2 |", host.Status());
             host.Press("LeftArrow");
+            Transform box = GameObject.Find("WorldMapManager").GetComponent<WorldMapManager>().buttons[0].boxStage.transform;
+            float textHeight = box.Find("TextDescription").GetComponent<RectTransform>().sizeDelta.y;
             host.Press("Return");
             Assert.Contains("focus Play | unlocked Stage1,Stage2 | title | briefing The Keep |", host.Status());
 
-            Transform box = GameObject.Find("WorldMapManager").GetComponent<WorldMapManager>().buttons[0].boxStage.transform;
             Assert.False(string.IsNullOrEmpty(box.Find("TextDescription").GetComponent<Text>().text));
             MissionTextUpdate[] rows = box.GetComponentsInChildren<MissionTextUpdate>();
             Assert.Equal(new[] { "Finish Stage", "Time Limit", "Kill Everybody" }, rows.Select(r => r.transform.Find("MissionName").GetComponent<Text>().text));
@@ -57,6 +58,7 @@ namespace Keen.Tests
             host.Press("Escape");
             Assert.Contains("focus Stage1 | unlocked Stage1,Stage2 | title | screen -", host.Status());
             Assert.All(rows, r => Assert.False(r.gameObject.activeInHierarchy));
+            Assert.Equal(textHeight, box.Find("TextDescription").GetComponent<RectTransform>().sizeDelta.y);
         }
 
         [Fact]
@@ -104,6 +106,16 @@ namespace Keen.Tests
             Assert.Equal(stage1.position, line.GetPosition(0));
             Assert.Equal(stage2.position, line.GetPosition(1));
             Assert.Equal(new Vector3(3, 0), stage2.localPosition);
+
+            // A line to a node off the axes joins it too, and the node is selected.
+            host.Press("Escape");
+            WorldMapManager map = GameObject.Find("WorldMapManager").GetComponent<WorldMapManager>();
+            stage2.localPosition = new Vector3(2.1f, 1.4f);
+            Vector3 node = stage2.position;
+            map.drawLine.DrawLineOverTime(stage1.position, node, stage1.parent, map.lineMaterial, stage2, map);
+            host.Settle();
+            Assert.Equal(node, stage2.position);
+            Assert.Contains("focus Play | unlocked Stage1,Stage2 | briefing The Tower | screen -", host.Status());
 
             // A second finish draws no line and gives the focus back to the stage played.
             host = TestGame.StartIn(folder, 1, FinishMapOne);

@@ -241,9 +241,8 @@ namespace Keen.Element
                 needToChange = true;
                 return;
             }
-            // This uses localPosition.y with no YMap offset, while ChangeGlowOrder uses world y
-            // plus YMap, so the two orders can differ.
-            int orderZ = Mathf.Abs(Mathf.RoundToInt(transform.localPosition.y)) * GamePrefs.LayerRange;
+            // The same row order as ChangeGlowOrder: world y plus YMap.
+            int orderZ = Mathf.Abs(Mathf.RoundToInt(transform.position.y) + GamePrefs.YMap) * GamePrefs.LayerRange;
             for (int i = 0; i < iconDoors.Count; i++)
             {
                 var icon = iconDoors[i];

@@ -79,8 +79,10 @@ namespace Keen.Element
             else
             {
                 transform.GetComponent<SpriteRenderer>().color = new Color(0f, 1f, 1f);
-                // Turning off relies on _mapManager having been found earlier.
-                _mapManager.ChangeSwitchState(transform.position, playSound, false);
+                if (_mapManager != null)
+                {
+                    _mapManager.ChangeSwitchState(transform.position, playSound, false);
+                }
             }
         }
 

@@ -501,10 +501,10 @@ namespace Keen.Enemy
 
         void RemoveAllTraps()
         {
-            // Removes every object tagged Trap in the scene, not only this foe's traps.
+            // Removes this foe's own traps.
             mapController.ignoreTrap = true;
 
-            GameObject[] traps = GameObject.FindGameObjectsWithTag("Trap");
+            GameObject[] traps = spawnedTraps.ToArray();
             for (int i = 0; i < traps.Length; i++)
             {
                 // Each trap is unregistered first, since the lookup compares the object reference.

@@ -189,13 +189,6 @@ namespace Keen.Map
 
             _stageName = properties.stage_name;
 
-            // With no floor list nothing else is built: no rooms, no elements and no player
-            // marker.
-            if (properties.floors == null)
-            {
-                return;
-            }
-
             RoomFloors(properties.floors);
 
             GenerateFloors();

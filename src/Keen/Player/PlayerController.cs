@@ -859,7 +859,7 @@ namespace Keen.Player
                     if (!blockFound)
                     {
                         EnemyBehaviour enemy = hittedTransform.GetComponent<EnemyBehaviour>();
-                        Transform nextHit = hit[i + 1].transform;
+                        Transform nextHit = i + 1 < hit.Length ? hit[i + 1].transform : null;
 
                         if (enemy.isActive)
                         {
@@ -878,7 +878,7 @@ namespace Keen.Player
                                 i = hitIndex;
                                 obstaclesBeforeEnd = dominos + 1;
                             }
-                            else if (nextHit.CompareTag("Obstacle") && Vector3.Distance(nextHit.position, hittedTransform.position) < 1.3f)
+                            else if (nextHit != null && nextHit.CompareTag("Obstacle") && Vector3.Distance(nextHit.position, hittedTransform.position) < 1.3f)
                             {
                                 obstaclesBeforeEnd += 1;
                             }

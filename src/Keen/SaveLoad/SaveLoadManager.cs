@@ -32,7 +32,7 @@ namespace Keen.SaveLoad {
 
 		public static void Save (string fileName, object saveData, string fileExtension = ".lune") {
 			BinaryFormatter bf = new BinaryFormatter();
-			FileStream file = File.Create(Application.persistentDataPath + "/" + fileName + fileExtension);
+			using FileStream file = File.Create(Application.persistentDataPath + "/" + fileName + fileExtension);
 
 			bf.Serialize(file, saveData);
 			file.Close();
@@ -43,7 +43,7 @@ namespace Keen.SaveLoad {
 
 			if (File.Exists(Application.persistentDataPath + "/" + fileName + fileExtension)) {
 				BinaryFormatter bf = new BinaryFormatter();
-				FileStream file = File.Open(Application.persistentDataPath + "/" + fileName + fileExtension, FileMode.Open);
+				using FileStream file = File.Open(Application.persistentDataPath + "/" + fileName + fileExtension, FileMode.Open);
 				data = (T)bf.Deserialize(file);
 				file.Close();
 			}

@@ -234,7 +234,7 @@ namespace Keen.Sound {
 		AudioSource CreateNewSpecificSource (Vector3 position) {
 			GameObject source = new GameObject();
 			source.transform.parent = Singleton<SoundManager>.instance.transform;
-			source.transform.localPosition = position;
+			source.transform.position = position;
 			source.transform.tag = "SpecificSound";
 
 			AudioSource audioSource = source.AddComponent<AudioSource>();

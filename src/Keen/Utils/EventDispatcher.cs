@@ -65,7 +65,9 @@ namespace Keen.Utils
 
             if (_listeners.TryGetValue(eventName, out m_Listeners))
             {
-                // Callbacks run in registration order, all with the same payload.
+                // Callbacks run in registration order, all with the same payload, over a copy so a
+                // callback may remove itself.
+                m_Listeners = new List<DelegatedEvent>(m_Listeners);
                 for (int i = 0; i < m_Listeners.Count; i++)
                 {
                     m_Listeners[i](eventParams);
