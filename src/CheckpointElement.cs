@@ -28,11 +28,11 @@ public class CheckpointElement : MonoBehaviour
         // The prefab fields are replaced with their instances, so from here on these fields refer
         // to child objects.
         CheckpointActive =
-            Instantiate(CheckpointActive, Vector3.zero, Quaternion.identity) as GameObject;
+            Instantiate(CheckpointActive, Vector3.zero, Quaternion.identity);
         CheckpointInactive =
-            Instantiate(CheckpointInactive, Vector3.zero, Quaternion.identity) as GameObject;
+            Instantiate(CheckpointInactive, Vector3.zero, Quaternion.identity);
         CheckpointUncollected =
-            Instantiate(CheckpointUncollected, Vector3.zero, Quaternion.identity) as GameObject;
+            Instantiate(CheckpointUncollected, Vector3.zero, Quaternion.identity);
 
         CheckpointActive.transform.SetParent(_Transform, false);
         CheckpointInactive.transform.SetParent(_Transform, false);

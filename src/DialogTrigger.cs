@@ -31,7 +31,7 @@ public class DialogTrigger : Trigger
 
         for (int i = 0; i < Dialog.Length; i++)
         {
-            GameObject dialogObject = Instantiate(modelDialog) as GameObject;
+            GameObject dialogObject = Instantiate(modelDialog);
             dialogObject.transform.SetParent(dialogParent, false);
             // The last flag is true only for the final dialog in the list.
             dialogObject.GetComponent<DialogManager>().Create(Dialog[i], (i + 1 == Dialog.Length));
