@@ -214,7 +214,7 @@ public class BoxDescriptionScript : MonoBehaviour {
             ElementsTransform.anchorMax = new Vector2((0.1f * previousElements.Count) + 0.05f, ElementsTransform.anchorMax.y);
             
             for (int i = 0; i < previousElements.Count; i++) {
-                GameObject instantiatedElement = Instantiate(GameManagerMain.instance.Elements[previousElements[i]].ElementPF , Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject instantiatedElement = Instantiate(GameManagerMain.instance.Elements[previousElements[i]].ElementPF , Vector3.zero, Quaternion.identity);
                 instantiatedElement.transform.SetParent(elementsObject.transform, false);
                 
                 ElementsBox.Add(instantiatedElement);
@@ -254,7 +254,7 @@ public class BoxDescriptionScript : MonoBehaviour {
 
                 float yPos = elementsObject.transform.localPosition.y - 7f;
                 
-                elementInstanceCheckmark = Instantiate(GameManagerMain.instance.CheckmarkPF, new Vector3(0.0f, yPos, 0.0f), Quaternion.identity) as GameObject;
+                elementInstanceCheckmark = Instantiate(GameManagerMain.instance.CheckmarkPF, new Vector3(0.0f, yPos, 0.0f), Quaternion.identity);
                 RectTransform checkmarkTransform = elementInstanceCheckmark.GetComponent<RectTransform>();
                 checkmarkTransform.sizeDelta = new Vector2(15f, 30f);
                 checkmarkTransform.anchorMin = new Vector2(0.0f, 1.0f);
@@ -342,7 +342,7 @@ public class BoxDescriptionScript : MonoBehaviour {
 
                 }
 
-                gameMissionPf = Object.Instantiate(missionPF) as GameObject;
+                gameMissionPf = Object.Instantiate(missionPF);
                 gameMissionPf.transform.position = new Vector3(255, heightElement);
                 gameMissionPf.GetComponent<RectTransform>().anchorMin = new Vector2(0.0f, 1.0f);
                 gameMissionPf.GetComponent<RectTransform>().anchorMax = new Vector2(0.0f, 1.0f);
@@ -358,10 +358,10 @@ public class BoxDescriptionScript : MonoBehaviour {
                 // mask.
                 if (currentMission != null && (currentMission.completedMissions & (int)ms[i]) != 0) {
                     gameMissionPf.transform.FindChild("Star").GetComponent<Image>().sprite = _worldMap.Star;
-                    instantiatedStar = Instantiate(_worldMap.smallStar, Vector3.zero, Quaternion.identity) as GameObject;
+                    instantiatedStar = Instantiate(_worldMap.smallStar, Vector3.zero, Quaternion.identity);
                 } else {
                     gameMissionPf.transform.FindChild("Star").GetComponent<Image>().sprite = _worldMap.emptyStar;
-                    instantiatedStar = Instantiate(_worldMap.smallEmptyStar, Vector3.zero, Quaternion.identity) as GameObject;
+                    instantiatedStar = Instantiate(_worldMap.smallEmptyStar, Vector3.zero, Quaternion.identity);
                 }
 
                 instantiatedStar.transform.SetParent(stars.transform);
