@@ -74,7 +74,7 @@ public class BoxDescriptionScript : MonoBehaviour {
     /// </summary>
     public void ShowBriefing() {
 
-        Singleton<Keen.Sound.SoundManager>.instance.PlaySound(GM.ShowBriefingSFX, false);
+        Keen.Sound.SoundManager.instance.PlaySound(GM.ShowBriefingSFX, false);
 
         _worldMap.inputEnabled = false;
         _worldMap.canMove = false;
@@ -102,7 +102,7 @@ public class BoxDescriptionScript : MonoBehaviour {
         if (_worldMap.startingGame || !_worldMap.showingBriefering)
             return;
 
-        Singleton<Keen.Sound.SoundManager>.instance.PlaySound(GM.CloseBriefingSFX, false);
+        Keen.Sound.SoundManager.instance.PlaySound(GM.CloseBriefingSFX, false);
         
         _worldMap.BackToStage();
         _worldMap.SetFocus(_worldMap.currentIndex, 0);
