@@ -54,7 +54,7 @@ public class FlashScreen : ScreenBehaviour
         {
             if (flash.Name == name)
             {
-                this.currentFlash = flash;
+                currentFlash = flash;
                 return;
             }
         }
@@ -65,7 +65,7 @@ public class FlashScreen : ScreenBehaviour
     {
         Director.HideOverlay();
         // Cleared so the next flash falls back to the first entry unless a name is set again.
-        this.currentFlash = null;
+        currentFlash = null;
     }
 
 }

@@ -190,7 +190,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public StageController getStageController()
     {
-        if (this._StageController == null)
+        if (_StageController == null)
         {
             GameObject temp = GameObject.FindWithTag("StageController");
             if (temp)
