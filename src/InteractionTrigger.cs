@@ -152,7 +152,7 @@ public class InteractionTrigger : Trigger
 
     void CreateButton()
     {
-        ButtonAction = Instantiate(ButtonPrefab, transform.position, Quaternion.identity) as GameObject;
+        ButtonAction = Instantiate(ButtonPrefab, transform.position, Quaternion.identity);
         ButtonAction.transform.SetParent(transform);
     }
 
