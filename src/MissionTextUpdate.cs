@@ -30,8 +30,7 @@ public class MissionTextUpdate : MonoBehaviour {
         currentMission = missions;
 
         if (textDescription) {
-            string text = missions.MissionDescription;
-            textDescription.text = text;
+            textDescription.text = missions.MissionDescription;
         }
     }
 
