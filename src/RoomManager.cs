@@ -40,8 +40,7 @@ public class RoomManager : MonoBehaviour {
 		Object jsonFile = Resources.Load (path);
 		if (jsonFile) {
 			string jsonString = (jsonFile as TextAsset).text;
-			SerializableDialog obj = Newtonsoft.Json.JsonConvert.DeserializeObject<SerializableDialog>(jsonString);
-			gm.lastMapDialog = obj;
+			gm.lastMapDialog = Newtonsoft.Json.JsonConvert.DeserializeObject<SerializableDialog>(jsonString);
 		}
 	}
 
@@ -94,9 +93,9 @@ public class RoomManager : MonoBehaviour {
 				hasDoor = true;
 			} else if (gm.lastMapDialog != null) {
 				for (int i = 0; i < gm.lastMapDialog.dialogs.Length; i++) {
-					DialogMap dialogs = gm.lastMapDialog.dialogs [i];
-					if (int.Parse(dialogs.roomName) == (_mapController.getCurrentRoom () + 1)) {
-						DialogOptions[] comingFrom = dialogs.dialogs;
+					DialogMap dialogMap = gm.lastMapDialog.dialogs [i];
+					if (int.Parse(dialogMap.roomName) == (_mapController.getCurrentRoom () + 1)) {
+						DialogOptions[] comingFrom = dialogMap.dialogs;
 
 						for (int j = 0; j < comingFrom.Length; j++) {
 							hasDoor = true;
