@@ -53,6 +53,6 @@ public class IntroScript : MonoBehaviour {
         {
             Keen.Sound.SoundManager.instance.PlayTheme(GameManagerMain.instance.LoopSFX, true);
         }
-        this.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 }

@@ -26,9 +26,9 @@ public class Sensei : MonoBehaviour
 
 	void Awake ()
 	{
-		SpriteRenderer[] children = this.transform.GetComponentsInChildren<SpriteRenderer> ();
+		SpriteRenderer[] children = transform.GetComponentsInChildren<SpriteRenderer> ();
 		_sprites = new SpritesOrder[children.Length];
-		ParticleSystemRenderer[] particlechildren = this.transform.GetComponentsInChildren<ParticleSystemRenderer> ();
+		ParticleSystemRenderer[] particlechildren = transform.GetComponentsInChildren<ParticleSystemRenderer> ();
 		_particleSprites = new ParticleSpritesOrder[particlechildren.Length];
 		int i = 0;
 		foreach (SpriteRenderer child in children) {
