@@ -455,8 +455,8 @@ namespace Keen.Map
 
                 // Integer division drops any partial room, so the map width and height should be
                 // whole multiples of 15 and 9 tiles. Example: 45 by 18 tiles gives 3 by 2 rooms.
-                _totalRoomsHorizontal = (int)_totalMapCols / _columns;
-                _totalRoomsVertical = (int)_totalMapsRows / _rows;
+                _totalRoomsHorizontal = _totalMapCols / _columns;
+                _totalRoomsVertical = _totalMapsRows / _rows;
 
                 _elementsRoom = new List<ObjectMap>[_totalRoomsHorizontal, _totalRoomsVertical];
 
@@ -472,10 +472,10 @@ namespace Keen.Map
 
                 for (int i = 0; i < _totalMapTiles; i++)
                 {
-                    col = (i % (int)_totalMapCols);
-                    row = Mathf.FloorToInt(i / (int)_totalMapCols);
+                    col = (i % _totalMapCols);
+                    row = Mathf.FloorToInt(i / _totalMapCols);
 
-                    room = (int)col / _columns + (int)row / _rows * _totalRoomsHorizontal; //Vai salvando o room de acordo com o mapa
+                    room = col / _columns + row / _rows * _totalRoomsHorizontal; //Vai salvando o room de acordo com o mapa
                     // Position of the tile inside its room, row-major with _columns per row.
                     // Example with a 45-column map: i = 47 gives col 2, row 1, room 0 and index 2
                     // + 15 = 17. The literal 15 must stay equal to _columns or tiles land in the
@@ -736,7 +736,7 @@ namespace Keen.Map
         {
             SerializableItem _loadedCollectibles = null;
             
-                _loadedCollectibles = (SerializableItem)SaveLoadManager.Load<SerializableItem>("collectibleData", ".lune");
+                _loadedCollectibles = SaveLoadManager.Load<SerializableItem>("collectibleData", ".lune");
             
             if (_loadedCollectibles != null)
             {
@@ -766,7 +766,7 @@ namespace Keen.Map
                         GameObject pf = Resources.Load("Rooms/" + getCurrentMap() + "/" + SMM.AudioRooms[i].Name + "/Level") as GameObject;
                         if (pf != null)
                         {
-                            pf = (GameObject)Instantiate(pf, new Vector3(-7, -4, 0), Quaternion.identity);
+                            pf = Instantiate(pf, new Vector3(-7, -4, 0), Quaternion.identity);
                             pf.gameObject.SetActive(false);
                             pf.transform.SetParent(RoomsPool.transform, true);
                             _roomsDictionary.Add(SMM.AudioRooms[i].Name, pf);
@@ -776,7 +776,7 @@ namespace Keen.Map
                 if (!GM.LoadAllRooms)
                 {
                     GameObject pf = Resources.Load("Rooms/" + getCurrentMap() + "/" + roomLevel + "/Level") as GameObject;
-                    _currentPfMap = (GameObject)Instantiate(pf, new Vector3(-7, -4, 0), Quaternion.identity);
+                    _currentPfMap = Instantiate(pf, new Vector3(-7, -4, 0), Quaternion.identity);
                     _currentPfMap.gameObject.SetActive(false);
                     _currentPfMap.transform.SetParent(RoomsPool.transform, true);
                 }
@@ -1005,7 +1005,7 @@ namespace Keen.Map
                 // Verifica se possui os blocos de trap, caso verdadeiro cria o prefab na matriz
                 if (_roomTiles[_roomIndex, i] == 10)
                 {
-                    GameObject _gameObject = Instantiate(block, new Vector3(col, row), Quaternion.identity) as GameObject;
+                    GameObject _gameObject = Instantiate(block, new Vector3(col, row), Quaternion.identity);
                     _gameObject.transform.SetParent(_TransformMap);
                     ObjectProperties objProp = new ObjectProperties();
                     objProp.element = _gameObject;
@@ -1277,7 +1277,7 @@ namespace Keen.Map
             {
                 
                 GameObject pfElement = Resources.Load("Blocks/" + Elements.objects["3"]) as GameObject;
-                pfElement = (GameObject)Instantiate(pfElement);
+                pfElement = Instantiate(pfElement);
                 pfElement.transform.SetParent(_TransformObjects, false);
                
                 pfElement.transform.position = new Vector3(GameSave.CurrentGame.xLastPos, GameSave.CurrentGame.yLastPos, 0f);
@@ -1370,7 +1370,7 @@ namespace Keen.Map
             if (_savedRoom == null)
             {
                 // The file name uses the same one-based name pattern as the room prefabs.
-                _savedRoom = (SerializableRoom)SaveLoadManager.Load<SerializableRoom>(getCurrentMap() + UtilsFunctions.FillString((getCurrentRoom() + 1).ToString(), "0", 2), ".lune");
+                _savedRoom = SaveLoadManager.Load<SerializableRoom>(getCurrentMap() + UtilsFunctions.FillString((getCurrentRoom() + 1).ToString(), "0", 2), ".lune");
             }
             if (_savedRoom != null)
             {
