@@ -336,31 +336,31 @@ namespace Keen.Map
                 // it looks like wall and does not give away its type.
                 if (!showHiddenTiles && elementMap.properties != null && elementMap.properties.hidden == "true")
                 {
-                    tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x, y, 0), GM.BlockPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x, y, 0), GM.BlockPF.transform.rotation);
                 }
                 else if (CheckType.isDoorType(elementName))
                 {
-                    tileObjectCreated = Instantiate(GM.DoorPF, new Vector3(x, y, 0), GM.DoorPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.DoorPF, new Vector3(x, y, 0), GM.DoorPF.transform.rotation);
                 }
                 else if (CheckType.isSwitchType(elementName))
                 {
-                    tileObjectCreated = Instantiate(GM.SwitchPF, new Vector3(x, y, 0), GM.SwitchPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.SwitchPF, new Vector3(x, y, 0), GM.SwitchPF.transform.rotation);
                     // Switches and checkpoints are kept so their sprites can be reset when the map
                     // is shown again.
                     _Switches.Add(tileObjectCreated);
                 }
                 else if (CheckType.isElementType(elementName) && showElements)
                 {
-                    tileObjectCreated = Instantiate(GM.ElementPF, new Vector3(x, y, 0), GM.ElementPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.ElementPF, new Vector3(x, y, 0), GM.ElementPF.transform.rotation);
                 }
                 else if (CheckType.isCheckpointType(elementName))
                 {
-                    tileObjectCreated = Instantiate(GM.CheckpointPF, new Vector3(x, y, 0), GM.CheckpointPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.CheckpointPF, new Vector3(x, y, 0), GM.CheckpointPF.transform.rotation);
                     _Checkpoints.Add(tileObjectCreated);
                 }
                 else if (CheckType.isHealthType(elementName))
                 {
-                    tileObjectCreated = Instantiate(GM.HealthPF, new Vector3(x, y, 0), GM.HealthPF.transform.rotation) as GameObject;
+                    tileObjectCreated = Instantiate(GM.HealthPF, new Vector3(x, y, 0), GM.HealthPF.transform.rotation);
                 }
 
                 if (tileObjectCreated)
@@ -414,7 +414,7 @@ namespace Keen.Map
 
                 if (CheckType.isElementType(elementName))
                 {
-                    tileObjectCreated = Instantiate(GM.ElementPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity) as GameObject;
+                    tileObjectCreated = Instantiate(GM.ElementPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity);
                 }
 
                 if (tileObjectCreated)
@@ -477,7 +477,7 @@ namespace Keen.Map
                 {
                     if (i == 0 || i == 134)
                     {
-                        tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity) as GameObject;
+                        tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity);
                         tileObjectCreated.transform.SetParent(newRoom.transform, false);
                         tileObjectCreated.SetActive(false);
 
@@ -494,7 +494,7 @@ namespace Keen.Map
                 }
                 else
                 {
-                    tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity) as GameObject;
+                    tileObjectCreated = Instantiate(GM.BlockPF, new Vector3(x * 128, y * 128, 0), Quaternion.identity);
                     tileObjectCreated.transform.SetParent(newRoom.transform, false);
                 }
             }
@@ -945,7 +945,7 @@ namespace Keen.Map
         {
             float y = -22;
 
-            GameObject floorObject = Instantiate(floorPF, Vector3.zero, transform.rotation) as GameObject;
+            GameObject floorObject = Instantiate(floorPF, Vector3.zero, transform.rotation);
             UI::Text txt = floorObject.GetComponent<UI::Text>();
             txt.text = floor;
 
