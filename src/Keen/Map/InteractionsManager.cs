@@ -269,7 +269,7 @@ namespace Keen.Map
 			GM.GetPlayerScript().SetLives(GamePrefs.currentHealth);
 
 			if (checkpoint.SetCheckpointState (CheckpointState.Active)) {
-				Singleton<Keen.Sound.SoundManager>.instance.PlaySound (GM.CheckpointActivationSFX, false);
+				SoundManager.instance.PlaySound (GM.CheckpointActivationSFX, false);
 				Hashtable hash = new Hashtable ();
 				hash.Add ("Name","CheckpointActivate");
 				Director.ShowOverlay ("FlashScreen", hash);
@@ -277,7 +277,7 @@ namespace Keen.Map
 				Hashtable hash = new Hashtable ();
 				hash.Add ("Name","CheckpointPass");
 				Director.ShowOverlay ("FlashScreen", hash);
-				Singleton<Keen.Sound.SoundManager>.instance.PlaySound (GM.CheckpointPassingSFX, false);
+				SoundManager.instance.PlaySound (GM.CheckpointPassingSFX, false);
 			}
 
 			// IndexOf returns -1 when currentCheckpoint is not in the list, so this must be a
