@@ -164,7 +164,7 @@ namespace Keen.Player
 
                     if (rootRoom != null && rootRoom.gfxWalk != null)
                     {
-                        walkTrail = Instantiate(rootRoom.gfxWalk, Vector3.zero, Quaternion.identity) as GameObject;
+                        walkTrail = Instantiate(rootRoom.gfxWalk, Vector3.zero, Quaternion.identity);
                         walkTrail.transform.SetParent(transform, false);
                         walkTrail.transform.rotation = rootRoom.gfxWalk.transform.rotation;
                         particleRenderer = walkTrail.GetComponent<ParticleSystemRenderer>();
@@ -224,7 +224,7 @@ namespace Keen.Player
                 layerOrganizer.RearrangeOrder();
                 if (omniPrefab)
                 {
-                    GameObject effectCloned = Instantiate(omniPrefab, newPosition, Quaternion.identity) as GameObject;
+                    GameObject effectCloned = Instantiate(omniPrefab, newPosition, Quaternion.identity);
                     StartCoroutine(_DestroyOmni(effectCloned, effectCloned.GetComponent<ParticleSystem>().duration));
                 }
                 Singleton<SoundManager>.instance.PlayRandomSound(_omni);
@@ -462,7 +462,7 @@ namespace Keen.Player
             }
             // The listener turns opposite to the body, so flipping the hero to face right does not
             // mirror the sound.
-            _AudioListener.transform.localEulerAngles = new Vector3(base.transform.localEulerAngles.x * (-1), base.transform.localEulerAngles.y * (-1), base.transform.localEulerAngles.z * (-1));
+            _AudioListener.transform.localEulerAngles = new Vector3(transform.localEulerAngles.x * (-1), transform.localEulerAngles.y * (-1), transform.localEulerAngles.z * (-1));
 
             // A real slide closes the door the hero was standing at and moves the enemies toward
             // the target cell. It then queues adjacent enemies for the omni attack, unless the
@@ -503,7 +503,7 @@ namespace Keen.Player
         /// </summary>
         public void Move()
         {
-            if (UtilsFunctions.V3Equal(_Transform.position, (Vector3)newPosition, 0.0001f))
+            if (UtilsFunctions.V3Equal(_Transform.position, newPosition, 0.0001f))
             {
                 OnCompleteMovePosition();
             }
@@ -711,8 +711,7 @@ namespace Keen.Player
 
                 MissionsManager.Instance.PlayerDead = true;
                 GamePrefs.retryRoom = true;
-                MissionsManager missionsCheck = MissionsManager.Instance.CheckpointInstance;
-                missionsCheck.PlayerDead = true;
+                MissionsManager.Instance.CheckpointInstance.PlayerDead = true;
                 IM.SaveMissionCheckpoint(false);
                 takingDamage = false;
                 SaveLoadManager.SaveGame();
@@ -1024,7 +1023,7 @@ namespace Keen.Player
                 RectTransform canvasRect = textParent.GetComponent<RectTransform>();
 
                 Vector3 texPosition = position ?? _Transform.position;
-                GameObject textCloned = Instantiate(damagePrefab, texPosition, Quaternion.identity) as GameObject;
+                GameObject textCloned = Instantiate(damagePrefab, texPosition, Quaternion.identity);
 
                 Vector2 ViewportPosition = Camera.main.WorldToViewportPoint(texPosition);
                 Vector2 WorldObject_ScreenPosition = new Vector2(
