@@ -1258,13 +1258,13 @@ namespace Keen.Player
                         continue;
                     }
 
-                    Vector3 eTransform = e.transform.position;
-                    if (Vector3.Distance(eTransform, newPosition) <= 1.3f && !e.WillDie)
+                    Vector3 ePosition = e.transform.position;
+                    if (Vector3.Distance(ePosition, newPosition) <= 1.3f && !e.WillDie)
                     {
                         collided = true;
                         if (direction != null)
                         {
-                            Vector2 eDirection = GetDirection(newPosition, eTransform);
+                            Vector2 eDirection = GetDirection(newPosition, ePosition);
                             if (eDirection == direction)
                             {
                                 enemiesToDamage.Add(e);
