@@ -141,7 +141,7 @@ namespace Keen.Enemy
             EM = EnemiesManager.instance;
 
             AshpilePrefab = Resources.Load("Other/ashpile") as GameObject;
-            mapController = GameObject.Find("MapController").gameObject.GetComponent<MapController>();
+            mapController = GameObject.Find("MapController").GetComponent<MapController>();
 
             slashPF = Resources.Load("Other/slash") as GameObject;
 
@@ -178,8 +178,8 @@ namespace Keen.Enemy
 
                 if (slashPF)
                 {
-                    slashObject = Instantiate(slashPF, Vector3.zero, Quaternion.identity) as GameObject;
-                    slashObject.transform.SetParent(this.transform, false);
+                    slashObject = Instantiate(slashPF, Vector3.zero, Quaternion.identity);
+                    slashObject.transform.SetParent(transform, false);
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Keen.Enemy
         public void FacePlayer()
         {
             // Foes with speed 0 never turn.
-            if (!isActive || this.transform == null || speed == 0) return;
+            if (!isActive || transform == null || speed == 0) return;
 
             if (GM.GetPlayerScript() != null)
             {
@@ -245,7 +245,7 @@ namespace Keen.Enemy
         {
             // On a unit grid an orthogonal neighbour is 1 away and a diagonal one about 1.41. A
             // limit of 1.3 therefore counts only orthogonal neighbours as in reach.
-            bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f ? true : false;
+            bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
 
             if (!WillDie && isSameDistance && isAgressive)
             {
@@ -297,7 +297,7 @@ namespace Keen.Enemy
         {
             if (isActive && !isAttacking && !stunned && !willStun && !stopNextTurn && willHitPlayer && GM.GetPlayerScript().isAlive && !isTeleporting)
             {
-                bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f ? true : false;
+                bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
 
                 if (isSameDistance)
                 {
@@ -632,11 +632,11 @@ namespace Keen.Enemy
             }
         }
 
-        void ShowTextDamage(string Text, Nullable<Color> color = null)
+        void ShowTextDamage(string Text, Color? color = null)
         {
             if (damagePrefab != null)
             {
-                GameObject text = Instantiate(damagePrefab, Camera.main.WorldToScreenPoint(_Transform.position), Quaternion.identity) as GameObject;
+                GameObject text = Instantiate(damagePrefab, Camera.main.WorldToScreenPoint(_Transform.position), Quaternion.identity);
                 var canvasRectTransform = textParent.GetComponent<RectTransform>();
 
                 var viewportPos = Camera.main.WorldToViewportPoint(_Transform.position);
@@ -865,12 +865,12 @@ namespace Keen.Enemy
             }
 
             // Instantiate the ashpile
-            GameObject ashpile = Instantiate(AshpilePrefab, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+            GameObject ashpile = Instantiate(AshpilePrefab, Vector3.zero, Quaternion.identity);
 
-            ashpile.transform.localPosition = new Vector3(0f, 0f, 0f);
+            ashpile.transform.localPosition = Vector3.zero;
             // With worldPositionStays false, the zero local position keeps the pile at the foe's
             // origin.
-            ashpile.transform.SetParent(this.transform, false);
+            ashpile.transform.SetParent(transform, false);
 
             if (ashpile.GetComponent<SpriteRenderer>())
             {
@@ -1049,7 +1049,7 @@ namespace Keen.Enemy
 
             var currentObject = new ObjectProperties();
 
-            GameObject trap = Instantiate(trapPf, _Transform.position, Quaternion.identity) as GameObject;
+            GameObject trap = Instantiate(trapPf, _Transform.position, Quaternion.identity);
             trap.GetComponent<TrapBehaviour>().SetParent(this);
             trap.GetComponent<TrapBehaviour>().maxTurn = lifeTrap;
             // The trap is parented beside the foe, not under it, so it does not move with the foe.
