@@ -245,9 +245,9 @@ namespace Keen.Enemy
         {
             // On a unit grid an orthogonal neighbour is 1 away and a diagonal one about 1.41. A
             // limit of 1.3 therefore counts only orthogonal neighbours as in reach.
-            bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
+            bool isInReach = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
 
-            if (!WillDie && isSameDistance && isAgressive)
+            if (!WillDie && isInReach && isAgressive)
             {
                 willHitPlayer = true;
                 EM.SignalForWait();
@@ -297,9 +297,9 @@ namespace Keen.Enemy
         {
             if (isActive && !isAttacking && !stunned && !willStun && !stopNextTurn && willHitPlayer && GM.GetPlayerScript().isAlive && !isTeleporting)
             {
-                bool isSameDistance = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
+                bool isInReach = Vector3.Distance(nextPos, GM.GetPlayerPosition()) <= 1.3f;
 
-                if (isSameDistance)
+                if (isInReach)
                 {
                     // On the same row the foe is brought to the front, so the attack draws over
                     // the hero.
