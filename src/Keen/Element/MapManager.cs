@@ -9,30 +9,30 @@ namespace Keen.Element
 		{
 			// Shifts a world grid position into map-local cells by adding 7 on x and 4 on y, so a
 			// world position of (0, 0) becomes cell (7, 4).
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
 			// A door on a map edge (cell row 0 or 8, column 0 or 14) is pulled one cell inward,
 			// because that is where its icon sits. The checks run in order, so a corner cell only
 			// gets its y adjusted.
-			if (position2.y == 8f)
+			if (cell.y == 8f)
 			{
-				position2.y -= 1f;
+				cell.y -= 1f;
 			}
-			else if (position2.y == 0f)
+			else if (cell.y == 0f)
 			{
-				position2.y += 1f;
+				cell.y += 1f;
 			}
-			else if (position2.x == 0f)
+			else if (cell.x == 0f)
 			{
-				position2.x += 1f;
+				cell.x += 1f;
 			}
-			else if (position2.x == 14f)
+			else if (cell.x == 14f)
 			{
-				position2.x -= 1f;
+				cell.x -= 1f;
 			}
-			Transform transform = FindElementByPrefab(position2, "DoorIconScript");
-			if ((bool)transform)
+			Transform element = FindElementByPrefab(cell, "DoorIconScript");
+			if (element)
 			{
-				transform.GetComponent<DoorIconScript>().SetState(state);
+				element.GetComponent<DoorIconScript>().SetState(state);
 			}
 		}
 
@@ -40,51 +40,51 @@ namespace Keen.Element
 		{
 			// Rounds to whole cells before the offset, so a position of (1.4, -0.6) maps to cell
 			// (8, 3).
-			Transform transform = FindElementByPrefab(new Vector3(Mathf.RoundToInt(position.x) + 7, Mathf.RoundToInt(position.y) + 4, 0f), "SwitchIconScript");
-			if ((bool)transform && (bool)transform.GetComponent<SwitchIconScript>())
+			Transform element = FindElementByPrefab(new Vector3(Mathf.RoundToInt(position.x) + GamePrefs.XMap, Mathf.RoundToInt(position.y) + GamePrefs.YMap, 0f), "SwitchIconScript");
+			if (element && element.GetComponent<SwitchIconScript>())
 			{
-				transform.GetComponent<SwitchIconScript>().SetState(state, playSound);
+				element.GetComponent<SwitchIconScript>().SetState(state, playSound);
 			}
 		}
 
 		public void SwitchCompleted(Vector3 position)
 		{
-			Transform transform = FindElementByPrefab(new Vector3(Mathf.RoundToInt(position.x) + 7, Mathf.RoundToInt(position.y) + 4, 0f), "SwitchIconScript");
+			Transform element = FindElementByPrefab(new Vector3(Mathf.RoundToInt(position.x) + GamePrefs.XMap, Mathf.RoundToInt(position.y) + GamePrefs.YMap, 0f), "SwitchIconScript");
 			// A switch icon only counts as part of a group when its direct parent carries
 			// SwitchGroup. Otherwise the call does nothing.
-			if ((bool)transform && (bool)transform.parent.GetComponent<SwitchGroup>())
+			if (element && element.parent.GetComponent<SwitchGroup>())
 			{
-				transform.parent.GetComponent<SwitchGroup>().Completed();
+				element.parent.GetComponent<SwitchGroup>().Completed();
 			}
 		}
 
 		public void PlayDoorAnimation(Vector3 position)
 		{
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
-			Transform transform = FindElementByPrefab(position2, "DoorAnimation");
-			if ((bool)transform && (bool)transform.GetComponent<DoorAnimation>())
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
+			Transform element = FindElementByPrefab(cell, "DoorAnimation");
+			if (element && element.GetComponent<DoorAnimation>())
 			{
-				transform.GetComponent<DoorAnimation>().Play();
+				element.GetComponent<DoorAnimation>().Play();
 			}
 		}
 
 		public void PlayDoorTransition(Vector3 position)
 		{
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
-			Transform transform = FindElementByPrefab(position2, "DoorAnimation");
-			if ((bool)transform && (bool)transform.GetComponent<DoorAnimation>())
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
+			Transform element = FindElementByPrefab(cell, "DoorAnimation");
+			if (element && element.GetComponent<DoorAnimation>())
 			{
-				transform.GetComponent<DoorAnimation>().PlayTransitionDoor();
+				element.GetComponent<DoorAnimation>().PlayTransitionDoor();
 			}
 		}
 
 		public void PlayCloseAnimation(Vector3 position)
 		{
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
-			Transform transform = FindElementByPrefab(position2, "DoorAnimation");
-			if ((bool)transform && (bool)transform.GetComponent<DoorAnimation>())
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
+			Transform element = FindElementByPrefab(cell, "DoorAnimation");
+			if (element && element.GetComponent<DoorAnimation>())
 			{
-				transform.GetComponent<DoorAnimation>().PlayBackwards();
+				element.GetComponent<DoorAnimation>().PlayBackwards();
 			}
 		}
 
@@ -94,9 +94,9 @@ namespace Keen.Element
 		/// </summary>
 		public bool hasAnimation(Vector3 position)
 		{
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
-			Transform transform = FindElementByPrefab(position2);
-			if ((bool)transform && (bool)transform.GetComponent<DoorAnimation>())
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
+			Transform element = FindElementByPrefab(cell);
+			if (element && element.GetComponent<DoorAnimation>())
 			{
 				return true;
 			}
@@ -105,11 +105,11 @@ namespace Keen.Element
 
 		public bool isDoorPlaying(Vector3 position)
 		{
-			Vector3 position2 = new Vector3(position.x + 7f, position.y + 4f, 0f);
-			Transform transform = FindElementByPrefab(position2);
-			if ((bool)transform && (bool)transform.GetComponent<DoorAnimation>())
+			Vector3 cell = new Vector3(position.x + GamePrefs.XMap, position.y + GamePrefs.YMap, 0f);
+			Transform element = FindElementByPrefab(cell);
+			if (element && element.GetComponent<DoorAnimation>())
 			{
-				return transform.GetComponent<DoorAnimation>().isPlaying();
+				return element.GetComponent<DoorAnimation>().isPlaying();
 			}
 			return false;
 		}
@@ -120,14 +120,14 @@ namespace Keen.Element
 		/// </summary>
 		public Transform FindElementByPrefab(Vector3 position, string scriptName = "")
 		{
-			Transform transform = base.transform.GetChild(0);
-			for (int i = 0; i < transform.childCount; i++)
+			Transform room = transform.GetChild(0);
+			for (int i = 0; i < room.childCount; i++)
 			{
-				Transform child = transform.GetChild(i);
-				Transform transform2 = CompareElement(scriptName, position, child);
-				if ((bool)transform2)
+				Transform child = room.GetChild(i);
+				Transform found = CompareElement(scriptName, position, child);
+				if (found)
 				{
-					return transform2;
+					return found;
 				}
 			}
 			return null;
@@ -137,8 +137,8 @@ namespace Keen.Element
 		{
 			// The element's local position is rounded before the floored comparison, so an element
 			// at 7.6 matches cell 8, and a target of 8.9 also matches cell 8.
-			Vector3 vector = new Vector3(Mathf.RoundToInt(currentElement.localPosition.x), (float)Mathf.RoundToInt(currentElement.localPosition.y), 0f);
-			if (Mathf.FloorToInt(vector.x) == Mathf.FloorToInt(position.x) && Mathf.FloorToInt(vector.y) == Mathf.FloorToInt(position.y) && currentElement.gameObject.activeInHierarchy)
+			Vector3 elementCell = new Vector3(Mathf.RoundToInt(currentElement.localPosition.x), Mathf.RoundToInt(currentElement.localPosition.y), 0f);
+			if (Mathf.FloorToInt(elementCell.x) == Mathf.FloorToInt(position.x) && Mathf.FloorToInt(elementCell.y) == Mathf.FloorToInt(position.y) && currentElement.gameObject.activeInHierarchy)
 			{
 				// An empty name matches any active element in the cell. Any name other than the
 				// listed ones never matches.
@@ -161,14 +161,14 @@ namespace Keen.Element
 			}
 			// Only SwitchGroup elements are searched into, and inactive groups are still searched,
 			// so switch icons nested in them can be found.
-			if (currentElement.childCount > 0 && (bool)currentElement.GetComponent<SwitchGroup>())
+			if (currentElement.childCount > 0 && currentElement.GetComponent<SwitchGroup>())
 			{
 				for (int i = 0; i < currentElement.childCount; i++)
 				{
-					Transform transform = CompareElement(scriptName, position, currentElement.GetChild(i));
-					if ((bool)transform)
+					Transform found = CompareElement(scriptName, position, currentElement.GetChild(i));
+					if (found)
 					{
-						return transform;
+						return found;
 					}
 				}
 			}
@@ -177,25 +177,25 @@ namespace Keen.Element
 
 		public Transform FindPrefabByElement(Vector3 position, string scriptName = "")
 		{
-			Transform transform = base.transform.GetChild(0);
-			for (int i = 0; i < transform.childCount; i++)
+			Transform room = transform.GetChild(0);
+			for (int i = 0; i < room.childCount; i++)
 			{
-				Vector3 childPosition = new Vector3(Mathf.RoundToInt(transform.GetChild(i).position.x), (float)Mathf.RoundToInt(transform.GetChild(i).position.y), 0f);
+				Vector3 childPosition = new Vector3(Mathf.RoundToInt(room.GetChild(i).position.x), Mathf.RoundToInt(room.GetChild(i).position.y), 0f);
 				// Unlike the cell lookup, this uses rounded world positions and matches only
 				// children exactly one unit away, not the cell itself.
-				if (Vector3.Distance(childPosition, position) == 1f && transform.GetChild(i).gameObject.activeInHierarchy)
+				if (Vector3.Distance(childPosition, position) == 1f && room.GetChild(i).gameObject.activeInHierarchy)
 				{
 					if (scriptName == string.Empty)
 					{
-						return transform.GetChild(i);
+						return room.GetChild(i);
 					}
-					if (scriptName == "DoorIconScript" && transform.GetChild(i).GetComponent<DoorIconScript>() != null)
+					if (scriptName == "DoorIconScript" && room.GetChild(i).GetComponent<DoorIconScript>() != null)
 					{
-						return transform.GetChild(i);
+						return room.GetChild(i);
 					}
-					if (scriptName == "Trigger" && transform.GetChild(i).GetComponent<Trigger>() != null)
+					if (scriptName == "Trigger" && room.GetChild(i).GetComponent<Trigger>() != null)
 					{
-						return transform.GetChild(i);
+						return room.GetChild(i);
 					}
 				}
 			}
