@@ -59,7 +59,7 @@ namespace Keen
                     // An empty mission slot gets no star, as in the briefing.
                     if (missionList[i] == Missions.NONE)
                         continue;
-                    GameObject star = Instantiate(StarObject) as GameObject;
+                    GameObject star = Instantiate(StarObject);
                     
                     Debug.Log(missionList[i]);
                     // A mission finished in an earlier run shows as done straight away and is not

@@ -33,7 +33,7 @@ namespace Keen.Element
         public void SetElementType(int idType)
         {
             this.idType = idType;
-            GameObject objInstantiated = Instantiate(elementInfo[idType].elementPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject objInstantiated = Instantiate(elementInfo[idType].elementPrefab, Vector3.zero, Quaternion.identity);
             objInstantiated.transform.SetParent(transform, false);
             isElement = true;
         }
@@ -80,7 +80,7 @@ namespace Keen.Element
                     Sound.SoundManager.instance.PlayRandomSound(_collected);
                     if (particleGFX)
                     {
-                        GameObject particleInstance = Instantiate(particleGFX, transform.position, Quaternion.identity) as GameObject;
+                        GameObject particleInstance = Instantiate(particleGFX, transform.position, Quaternion.identity);
                         // The particle object is kept for the system's duration and then
                         // destroyed, e.g. a 1.5 second effect lives 1.5 seconds.
                         StartCoroutine(DestroyParticle(particleInstance, particleInstance.GetComponent<ParticleSystem>().duration));
@@ -98,7 +98,7 @@ namespace Keen.Element
                     }
                     if (gfx)
                     {
-                        GameObject particleInstance = Instantiate(gfx, transform.position, Quaternion.identity) as GameObject;
+                        GameObject particleInstance = Instantiate(gfx, transform.position, Quaternion.identity);
                         StartCoroutine(DestroyParticle(particleInstance, particleInstance.GetComponent<ParticleSystem>().duration));
                     }
                 }

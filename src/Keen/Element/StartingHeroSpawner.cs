@@ -10,8 +10,8 @@ namespace Keen.Element
 		void Start ()
 		{
 			// Requires an object named "LevelObjects" in the scene to hold the spawned hero.
-			GameObject obj = Instantiate (hero, transform.position, Quaternion.identity) as GameObject;
-			obj.transform.SetParent (GameObject.Find ("LevelObjects").transform);
+			GameObject spawnedHero = Instantiate (hero, transform.position, Quaternion.identity);
+			spawnedHero.transform.SetParent (GameObject.Find ("LevelObjects").transform);
 		}
 
 	}

@@ -128,7 +128,7 @@ namespace Keen.Utils {
                     int y = (_rows - 1) - Mathf.CeilToInt(i / _columns);
                     // Only tiles with id 10 get a block.
                     if(_roomTiles[room, i] == 10) {
-                        GameObject block = Instantiate(blockPF, new Vector3(x - (_columns / 2), y - (_rows / 2), 0), Quaternion.identity) as GameObject;
+                        GameObject block = Instantiate(blockPF, new Vector3(x - (_columns / 2), y - (_rows / 2), 0), Quaternion.identity);
                         block.transform.SetParent(_parent.transform);
                     }
                 }
