@@ -92,13 +92,13 @@ namespace Keen.Utils {
 
                 // A room has 15 * 9 = 135 tiles; leftover tiles that don't fill a room are dropped
                 // by the integer division.
-                _totalRooms = (int)_totalMapTiles / _totalTilesEachRoom;
+                _totalRooms = _totalMapTiles / _totalTilesEachRoom;
 
                 // OnDrawGizmos passes -1, so the preview stops here after parsing and no blocks
                 // are built.
                 if(room < 0 || room >= _totalRooms) return;
 
-                _totalRoomsHorizontal = (int)(_totalMapCols / _columns);
+                _totalRoomsHorizontal = _totalMapCols / _columns;
 
                 _roomTiles = new int[_totalRooms, _totalTilesEachRoom];
 
@@ -108,7 +108,7 @@ namespace Keen.Utils {
                     yTile = Mathf.FloorToInt(i / _totalMapCols);
 
                     //Current Room
-                    currentRoom = (int)(xTile / _columns) + ((int)(yTile / _rows) * _totalRoomsHorizontal);
+                    currentRoom = (xTile / _columns) + ((yTile / _rows) * _totalRoomsHorizontal);
 
                     //Current Tile of Current Room
                     var currentTile = xTile + ((yTile % _rows) * _columns) - ((currentRoom % _totalRoomsHorizontal) * _columns);

@@ -33,10 +33,10 @@ namespace Keen.Utils {
             SpriteRenderer sr = tr.GetComponent<SpriteRenderer>();
             ParticleSystemRenderer pr = tr.GetComponent<ParticleSystemRenderer>();
             if(sr != null && sr.sortingLayerName == "Foreground") {
-                sr.sortingOrder = (int)order;
+                sr.sortingOrder = order;
             }
             if(pr != null && pr.sortingLayerName == "Foreground") {
-                pr.sortingOrder = (int)order - 1;
+                pr.sortingOrder = order - 1;
             }
         }
     }
