@@ -75,10 +75,10 @@ namespace Keen.Sound {
 				return new Audio.SoundClips();
 			}
 
-			int num = UnityEngine.Random.Range(0, clips.Length);
+			int index = UnityEngine.Random.Range(0, clips.Length);
 
-			PlaySound(clips[num]);
-			return clips[num];
+			PlaySound(clips[index]);
+			return clips[index];
 		}
 
 		public void PauseAllSFX () {
@@ -175,8 +175,8 @@ namespace Keen.Sound {
 		}
 
 		public void DestroySource () {
-			if (Singleton<SoundManager>.instance.gameObject) {
-				Destroy(Singleton<SoundManager>.instance.gameObject);
+			if (instance.gameObject) {
+				Destroy(instance.gameObject);
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace Keen.Sound {
 
 		AudioSource CreateNewSource () {
 			GameObject source = new GameObject();
-			source.transform.parent = Singleton<SoundManager>.instance.transform;
+			source.transform.parent = instance.transform;
 			source.transform.localPosition = Vector3.zero;
 			AudioSource audioSource = source.AddComponent<AudioSource>();
 			soundSources.Add(audioSource);
@@ -233,7 +233,7 @@ namespace Keen.Sound {
 
 		AudioSource CreateNewSpecificSource (Vector3 position) {
 			GameObject source = new GameObject();
-			source.transform.parent = Singleton<SoundManager>.instance.transform;
+			source.transform.parent = instance.transform;
 			source.transform.position = position;
 			source.transform.tag = "SpecificSound";
 
@@ -259,8 +259,8 @@ namespace Keen.Sound {
 				soundSources.Add(source);
 			}
 
-			themeSource = Singleton<SoundManager>.instance.GetComponents<AudioSource>()[0];
-			environmentalSource = Singleton<SoundManager>.instance.GetComponents<AudioSource>()[1];
+			themeSource = instance.GetComponents<AudioSource>()[0];
+			environmentalSource = instance.GetComponents<AudioSource>()[1];
 		}
 
 		void FillAudioDictionary () {
