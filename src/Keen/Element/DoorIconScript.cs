@@ -476,8 +476,8 @@ namespace Keen.Element
                     if (doorGlowRendered != null)
                     {
                         doorGlowRendered.sortingOrder = orderZ;
-                        var psLifeTime = doorGlow.GetComponent<ParticleSystem>();
-                        psLifeTime.startRotation = doorGlow.rotation.eulerAngles.y * Mathf.Deg2Rad;
+                        var glowParticles = doorGlow.GetComponent<ParticleSystem>();
+                        glowParticles.startRotation = doorGlow.rotation.eulerAngles.y * Mathf.Deg2Rad;
                     }
 
                     if (doorGlow.childCount > 0)
