@@ -227,7 +227,7 @@ namespace Keen.Player
                     GameObject effectCloned = Instantiate(omniPrefab, newPosition, Quaternion.identity);
                     StartCoroutine(_DestroyOmni(effectCloned, effectCloned.GetComponent<ParticleSystem>().duration));
                 }
-                Singleton<SoundManager>.instance.PlayRandomSound(_omni);
+                SoundManager.instance.PlayRandomSound(_omni);
                 ShakeCamera(killed);
                 enemiesToDamage.Clear();
                 ResetBuffer();
@@ -520,11 +520,11 @@ namespace Keen.Player
             // the next move.
             if (!willSlashEnemy)
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(_moveFree);
+                SoundManager.instance.PlayRandomSound(_moveFree);
             }
             else
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(_moveAtk);
+                SoundManager.instance.PlayRandomSound(_moveAtk);
             }
             willSlashEnemy = false;
         }
@@ -742,11 +742,11 @@ namespace Keen.Player
         {
             if (!isAlive)
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(_dies);
+                SoundManager.instance.PlayRandomSound(_dies);
             }
             else
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(_takeDmg);
+                SoundManager.instance.PlayRandomSound(_takeDmg);
             }
         }
 
@@ -1001,11 +1001,11 @@ namespace Keen.Player
             yield return new WaitForSeconds(timeWait);
             if (enemy.WillDie)
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(enemy._dies);
+                SoundManager.instance.PlayRandomSound(enemy._dies);
             }
             else
             {
-                Singleton<SoundManager>.instance.PlayRandomSound(enemy._takeDmg);
+                SoundManager.instance.PlayRandomSound(enemy._takeDmg);
             }
             ShakeCamera(enemy.WillDie);
             enemy.TakeDamage(false);
@@ -1120,7 +1120,7 @@ namespace Keen.Player
                         {
                             if (!d.isOpen && (currentDoor.obj.gid == "6"))
                             {
-                                Singleton<SoundManager>.instance.PlaySound(GameManager.instance.UnlockDoorSFX, false);
+                                SoundManager.instance.PlaySound(GameManager.instance.UnlockDoorSFX, false);
                             }
                             if (currentDoor.obj.properties.autothru == "true")
                             {
